@@ -1227,7 +1227,7 @@ namespace Chat_Bot.Controllers
 
                 var Flow_VALUE = db.T_Variables.Where(u => u.User_ID == Username.ID && u.Name == "FLOW_STEP_VALUE" && u.Chat_ID == Chat_Name.ID).FirstOrDefault();
 
-                string linkPath = "wwwroot\\" + Route;
+                string linkPath = Path.Combine("wwwroot", Route.Replace('\\', Path.DirectorySeparatorChar));
 
 
                 byte[] fileBytes = System.IO.File.ReadAllBytes(linkPath);
