@@ -1,10 +1,12 @@
 using Chat_Bot.Models;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Serialization;
 
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllersWithViews(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true)
-    .AddJsonOptions(options => options.JsonSerializerOptions.PropertyNamingPolicy = null);
+    // The code's own JSON library, with the names as the actions write them: Restart_Chat returns both "message" and "Message".
+    .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new DefaultContractResolver());
 builder.Services.AddAuthentication("Cookies").AddCookie("Cookies", options => options.LoginPath = "/Login/Index");
 
 var app = builder.Build();
