@@ -509,7 +509,7 @@ namespace Chat_Bot.Controllers
                     FlowApiResponse.Add(new ResponseElement { Text = responseText3 });
                     FlowApiResponse.Add(new ResponseElement { Text = responseText2 });
                     FlowApi.Response = FlowApiResponse;
-                    FlowApi.Status = 3;
+                    FlowApi.Status = 2;
                     return Ok(FlowApi);
                 }
                 if (Body.Status == 3)
