@@ -16,8 +16,7 @@ namespace Chat_Bot.Tests
 
         public AppFixture()
         {
-            Environment.SetEnvironmentVariable("CHAT_BOT_DATABASE_CONNECTION",
-                Environment.GetEnvironmentVariable("CHAT_BOT_TEST_DATABASE") ?? "Host=localhost;Database=chatbot_test;Username=postgres;Password=postgres");
+            Environment.SetEnvironmentVariable("CHAT_BOT_DATABASE_CONNECTION", "Host=localhost;Database=chatbot_test;Username=postgres;Password=postgres");
             using (DataDBContext db = new DataDBContext())
             {
                 db.Database.EnsureDeleted();
