@@ -58,3 +58,19 @@ INSERT INTO "T_Flows" ("Name", "Parent", "Category", "Endpoint", "Emoji", "Statu
 ('Eliminar flujo', 2, 1, 'http://localhost:5000/api/Flows/Delete', '&#x1F5D1;&#xFE0F;', 1, 'Eliminar un nodo o un flujo', 1, 0, 2, 1),
 ('Dar acceso', 3, 1, 'http://localhost:5000/api/Access/Create', '&#x2705;', 1, 'Dar acceso a un flujo', 1, 0, 2, 1),
 ('Quitar acceso', 3, 1, 'http://localhost:5000/api/Access/Delete', '&#x26D4;', 1, 'Quitar el acceso a un flujo', 1, 0, 2, 1);
+
+-- The same nodes and flows in English (Language_ID 2): nodes 12 to 14, then their flows.
+INSERT INTO "T_Flows" ("Name", "Parent", "Category", "Endpoint", "Emoji", "Status", "Prefix", "Chat_ID", "Restriction", "Global", "Language_ID") VALUES
+('Bots', 0, 0, NULL, '&#x1F916;', 1, 'Chat bot options', 1, 0, 2, 2),
+('Flows', 0, 0, NULL, '&#x1F500;', 1, 'Flow options', 1, 0, 2, 2),
+('Access', 0, 0, NULL, '&#x1F511;', 1, 'Access options', 1, 0, 2, 2);
+
+INSERT INTO "T_Flows" ("Name", "Parent", "Category", "Endpoint", "Emoji", "Status", "Prefix", "Chat_ID", "Restriction", "Global", "Language_ID") VALUES
+('Create bot', 12, 1, 'http://localhost:5000/api/Chats/Create', '&#x1F195;', 1, 'Create a chat bot', 1, 0, 2, 2),
+('Edit bot', 12, 1, 'http://localhost:5000/api/Chats/Update', '&#x270F;&#xFE0F;', 1, 'Edit a chat bot', 1, 0, 2, 2),
+('Delete bot', 12, 1, 'http://localhost:5000/api/Chats/Delete', '&#x1F5D1;&#xFE0F;', 1, 'Delete a chat bot', 1, 0, 2, 2),
+('Create flow', 13, 1, 'http://localhost:5000/api/Flows/Create', '&#x1F195;', 1, 'Create a node or a flow', 1, 0, 2, 2),
+('Edit flow', 13, 1, 'http://localhost:5000/api/Flows/Update', '&#x270F;&#xFE0F;', 1, 'Edit a node or a flow', 1, 0, 2, 2),
+('Delete flow', 13, 1, 'http://localhost:5000/api/Flows/Delete', '&#x1F5D1;&#xFE0F;', 1, 'Delete a node or a flow', 1, 0, 2, 2),
+('Give access', 14, 1, 'http://localhost:5000/api/Access/Create', '&#x2705;', 1, 'Give access to a flow', 1, 0, 2, 2),
+('Remove access', 14, 1, 'http://localhost:5000/api/Access/Delete', '&#x26D4;', 1, 'Remove the access to a flow', 1, 0, 2, 2);

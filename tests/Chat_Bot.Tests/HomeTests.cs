@@ -80,6 +80,8 @@ namespace Chat_Bot.Tests
             JObject labels = (JObject)(await Post(client, "/Home/Load_traductions"))["Traducciones"];
             Assert.Equal("Clear chat", (string)labels["Clear_Button_Message"]);
             Assert.Equal(12, labels.Properties().Count(p => !string.IsNullOrEmpty((string)p.Value)));
+            string menu = await Answer(client, 1, "Hola");
+            Assert.All(new[] { "Bots", "Flows", "Access" }, name => Assert.Contains("<option value=\"" + name + "\">", menu));
         }
 
         [Fact]
