@@ -6,8 +6,9 @@ INSERT INTO "T_Languages" ("Code", "Language") VALUES ('en', 'English');
 
 INSERT INTO "T_Locations" ("Identifier", "Language_ID", "Name") VALUES ('MX01', 1, 'Planta Monterrey');
 
-INSERT INTO "T_Users" ("Username", "Display_Name", "Theme_Color", "Dark_Mode", "Created_Date", "Language_ID", "Location_ID", "Developer", "Sound")
-VALUES ('admin', 'Administrador', 'blue', 0, CURRENT_TIMESTAMP, 1, 1, 1, 1);
+-- Password: PasswordHasher's hash of "admin".
+INSERT INTO "T_Users" ("Username", "Display_Name", "Theme_Color", "Dark_Mode", "Created_Date", "Language_ID", "Location_ID", "Developer", "Sound", "Password")
+VALUES ('admin', 'Administrador', 'blue', 0, CURRENT_TIMESTAMP, 1, 1, 1, 1, 'AQAAAAIAAYagAAAAEN0fFD16d9hhdG4IYMrZPpuKLYFfSKk2W6c9VSq5sYABm9Ngt1ItMV3gaPzqdEBvZQ==');
 
 INSERT INTO "T_Translations" ("Parameter", "Value", "Language_ID") VALUES
 ('HELLO_INPUT', 'Envia hola para empezar de nuevo', 1), ('HELLO_INPUT', 'Send hola to start again', 2),

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Chat_Bot.Models;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
@@ -47,7 +48,7 @@ namespace Chat_Bot.Tests
                 T_Users user = db.T_Users.FirstOrDefault(u => u.Username == username);
                 if (user == null)
                 {
-                    user = new T_Users { Username = username, Display_Name = username, Language_ID = 1, Location_ID = 1 };
+                    user = new T_Users { Username = username, Display_Name = username, Language_ID = 1, Location_ID = 1, Password = new PasswordHasher<T_Users>().HashPassword(null, "x") };
                     db.T_Users.Add(user);
                     db.SaveChanges();
                 }

@@ -14,7 +14,7 @@ namespace Chat_Bot.Tests
         public async Task Seeded_user_reaches_Home_and_signs_out()
         {
             HttpClient client = App.Client();
-            HttpResponseMessage login = await client.PostAsync("/Login/Login", Form("username", "ADMIN", "password", "any"));
+            HttpResponseMessage login = await client.PostAsync("/Login/Login", Form("username", "ADMIN", "password", "admin"));
             Assert.Equal("/", login.Headers.Location?.ToString());
             Assert.NotNull(Db(db => db.T_Users.First(u => u.Username == "admin").Last_Connection));
 
@@ -27,6 +27,7 @@ namespace Chat_Bot.Tests
 
         [Theory]
         [InlineData("nobody", "x", "Usuario sin acceso")]
+        [InlineData("admin", "wrong", "User not found or password incorrect!")]
         [InlineData("admin", "", "User/Password field must not be empty!")]
         public async Task Refused_sign_in_shows_its_message(string username, string password, string message)
         {

@@ -1,5 +1,6 @@
 using Chat_Bot.Models;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
 
@@ -18,11 +19,15 @@ namespace Chat_Bot.Controllers
                 username = username.ToLower();
                 try
                 {
-                    DataDBContext db = new DataDBContext();
+                    using DataDBContext db = new DataDBContext();
                     var AD_User = db.T_Users.Where(u => u.Username == username).FirstOrDefault();
                     if (AD_User == null)
                     {
                         return RedirectToAction("Index", new { message = "Usuario sin acceso" });
+                    }
+                    if (AD_User.Password == null || new PasswordHasher<T_Users>().VerifyHashedPassword(AD_User, AD_User.Password, password) == PasswordVerificationResult.Failed)
+                    {
+                        return RedirectToAction("Index", new { message = "User not found or password incorrect!" });
                     }
 
                     AD_User.Last_Connection = DateTime.Now;
@@ -35,9 +40,9 @@ namespace Chat_Bot.Controllers
                     "Cookies")));
                     return RedirectToAction("Index", "Home");
                 }
-                catch
+                catch (Exception ex)
                 {
-                    return RedirectToAction("Index", new { message = "User not found or password incorrect!" });
+                    return RedirectToAction("Index", new { message = ex.Message });
                 }
             }
             else
