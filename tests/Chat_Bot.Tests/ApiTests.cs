@@ -34,6 +34,7 @@ namespace Chat_Bot.Tests
             Assert.Equal("d2", (string)only["Description"]);
             Assert.Equal(0, (int)only["Status"]);
             Assert.Equal(all.Count, (await Get(client, "/api/GIFs/GetFilter")).Count);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, (await client.PostAsJsonAsync("/api/GIFs/Save", new { ID = -1, Title = "none" })).StatusCode);
         }
 
         [Fact]

@@ -73,7 +73,11 @@ namespace Chat_Bot.Controllers
                 }
                 else
                 {
-                    GIF = ctx.T_GIFs.FirstOrDefault(u => u.ID == Data.ID)!;
+                    GIF = ctx.T_GIFs.FirstOrDefault(u => u.ID == Data.ID);
+                    if (GIF == null)
+                    {
+                        return NotFound();
+                    }
                     GIF.Description = Data.Description;
                     GIF.Title = Data.Title;
                     GIF.Teaser = Data.Teaser;

@@ -72,7 +72,11 @@ namespace Chat_Bot.Controllers
                 }
                 else
                 {
-                    rss = ctx.T_RSS.FirstOrDefault(u => u.ID == Data.ID)!;
+                    rss = ctx.T_RSS.FirstOrDefault(u => u.ID == Data.ID);
+                    if (rss == null)
+                    {
+                        return NotFound();
+                    }
                     rss.Name = Data.Name;
                     rss.Description = Data.Description;
                     rss.Image = Data.Image;
