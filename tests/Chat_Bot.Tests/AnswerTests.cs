@@ -33,6 +33,7 @@ namespace Chat_Bot.Tests
             Assert.Contains("Hola menu_user, estas son las opciones disponibles", (string)chat["MessageHistory"]);
             Assert.StartsWith("<select id=\"Message\"", (string)chat["Input"]);
             Assert.Contains("<option value=\"Accesos\">", (string)chat["Input"]);
+            Assert.Contains("No encontre una respuesta", await Answer(client, 1, "ninguna"));
         }
 
         [Fact]
@@ -78,6 +79,7 @@ namespace Chat_Bot.Tests
 
             string link = WebUtility.HtmlDecode(Regex.Match(body, "href=\"(/Home/Dwnload[^\"]+)\"").Groups[1].Value);
             Assert.Equal(content, await client.GetByteArrayAsync(link));
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/Home/Dwnload?Route=..%2FChat_Bot.dll&CHAT=" + chat.ID + "&filename=x")).StatusCode);
 
             body = await Answer(client, chat.ID, "hola", "Fallar");
             Assert.Contains("el servicio fallo", body);

@@ -50,6 +50,11 @@ namespace Chat_Bot.Tests
             Assert.Contains("mensaje 1<", (string)older["message"]);
             Assert.Contains("mensaje 2<", (string)older["message"]);
             Assert.DoesNotContain("mensaje 3<", (string)older["message"]);
+
+            // The user's markup shows as text; a table answer keeps its table.
+            Assert.Contains("&lt;b&gt;negrita", (string)(await Post(client, "/Home/Message", "MESSAGE", "<b>negrita</b>", "CHAT", 1))["Pintar_msg"]);
+            Assert.Contains("&lt;b&gt;negrita", (string)(await Post(client, "/Home/Get_Chat", "ID", 1))["MessageHistory"]);
+            Assert.Contains(Table("&"), (string)(await Post(client, "/Home/Message", "MESSAGE", Table("&"), "CHAT", 1))["Pintar_msg"]);
         }
 
         [Fact]
@@ -102,7 +107,7 @@ namespace Chat_Bot.Tests
         {
             HttpClient client = await App.SignIn("picture_user");
             MultipartFormDataContent form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", "me.png");
+            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", "../me.png");
             JObject upload = JObject.Parse(await (await client.PostAsync("/Home/UploadPicture", form)).Content.ReadAsStringAsync());
             Assert.Equal("success", (string)upload["result"]);
 

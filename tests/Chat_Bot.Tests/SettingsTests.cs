@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Chat_Bot.Models;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -23,7 +24,8 @@ namespace Chat_Bot.Tests
             T_Chats chat = Db(db => db.T_Chats.Single(u => u.Department == "Bot Nuevo"));
             Assert.Equal(("Calidad", "Atiende,calidad", 1, 1, 0), (chat.Area, chat.Description, chat.Location_ID, chat.Status, chat.Global));
 
-            Assert.Contains("ya fue creado", await Answer(client, 1, "Si", Table("Bot Nuevo", "Otra", "Otra")));
+            // A row of one cell is an empty answer.
+            Assert.Contains("ya fue creado", await Answer(client, 1, "Si", Table("Bot Nuevo", "Otra").Replace("</tbody>", "<tr><td>Q2</td></tr></tbody>")));
             Assert.Equal(1, Db(db => db.T_Chats.Count(u => u.Department == "Bot Nuevo")));
         }
 
@@ -32,19 +34,26 @@ namespace Chat_Bot.Tests
         {
             T_Chats chat = Chat("Bot Editar");
             HttpClient client = await App.SignIn("chat_editor");
-            await Answer(client, 1, "hola", "Chats", "Editar chat", "Bot Editar", "Departamento", "Bot Editado", "Area", "Area Nueva",
-                "Descripcion", "Nueva descripcion", "Estatus", "Desactivado");
+            await Answer(client, 1, "hola", "Chats", "Editar chat", "Bot Editar", "Departamento");
+            Assert.Contains("Departamento: Bot &lt;b&gt;Editado", await Answer(client, 1, "Bot <b>Editado</b>"));
+            await Answer(client, 1, "Area", "Area Nueva", "Descripcion", "Nueva descripcion", "Estatus", "Desactivado");
             Assert.Contains("id=\"Files\"", await Answer(client, 1, "Foto"));
 
             MultipartFormDataContent form = new MultipartFormDataContent();
             form.Add(new StringContent("1"), "ID");
-            form.Add(new ByteArrayContent(new byte[] { 7, 7 }), "files", "foto.png");
+            ByteArrayContent picture = new ByteArrayContent(new byte[] { 7, 7 });
+            picture.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data") { Name = "files", FileNameStar = "../foto\".png" };
+            form.Add(picture);
             JObject upload = JObject.Parse(await (await client.PostAsync("/Home/Upload", form)).Content.ReadAsStringAsync());
-            Assert.Contains("/images/chats/" + chat.ID + "\\foto.png", await Answer(client, 1, (string)upload["message"]));
+            Assert.Contains("/images/chats/" + chat.ID + "\\foto&quot;.png", await Answer(client, 1, (string)upload["message"]));
 
             chat = Db(db => db.T_Chats.Single(u => u.ID == chat.ID));
-            Assert.Equal(("Bot Editado", "Area Nueva", "Nueva descripcion", 0, "foto.png"), (chat.Department, chat.Area, chat.Description, chat.Status, chat.Avatar));
-            Assert.Equal(new byte[] { 7, 7 }, File.ReadAllBytes(Path.Combine("wwwroot", "images", "chats", chat.ID.ToString(), "foto.png")));
+            Assert.Equal(("Bot <b>Editado</b>", "Area Nueva", "Nueva descripcion", 0, "foto\".png"), (chat.Department, chat.Area, chat.Description, chat.Status, chat.Avatar));
+            Assert.Equal(new byte[] { 7, 7 }, File.ReadAllBytes(Path.Combine("wwwroot", "images", "chats", chat.ID.ToString(), "foto\".png")));
+
+            // The endpoint itself keeps a sent file name inside the bot's folder.
+            await App.Client().PostAsJsonAsync("/api/Chats/Update", new { Status = 7, Chat = 1, UserId = User("chat_editor").ID, UploadesFiles = new[] { new { FileName = "../../fuera.png", Content = new byte[] { 8 } } } });
+            Assert.True(File.Exists(Path.Combine("wwwroot", "images", "chats", chat.ID.ToString(), "fuera.png")));
         }
 
         [Fact]
@@ -136,9 +145,9 @@ namespace Chat_Bot.Tests
             Assert.DoesNotContain("Chat_" + chat.ID + "\"", (string)(await Post(second, "/Home/Draw_Chats"))["pintar"]);
 
             HttpClient client = await App.SignIn("access_giver");
-            string body = await Answer(client, 1, "hola", "Accesos", "Dar acceso", "Bot Privado", "Nodo Privado", "Flujo Privado", "second_user\nnadie");
+            string body = await Answer(client, 1, "hola", "Accesos", "Dar acceso", "Bot Privado", "Nodo Privado", "Flujo Privado", "second_user \r\nnadie\r\n\r\n");
             Assert.Contains("Accesos generados correctamente", body);
-            Assert.Contains("nadie<br>", body);
+            Assert.Contains("<br>nadie<br><br><br>le gustaria", body);
 
             int id = User("second_user").ID;
             Assert.Equal(new int?[] { node.ID, flow.ID }, Db(db => db.T_Flow_Access.Where(u => u.User_ID == id).OrderBy(u => u.Flow_ID).Select(u => u.Flow_ID).ToArray()));
@@ -153,12 +162,17 @@ namespace Chat_Bot.Tests
             T_Chats chat = Chat("Bot Sin Acceso", 0);
             T_Flows node = Flow(chat, "Nodo Q", 0, 0, 0);
             T_Flows flow = Flow(chat, "Flujo Q", node.ID, 1, 0);
+            T_Flows sibling = Flow(chat, "Flujo R", node.ID, 1, 0);
             int id = User("third_user").ID;
             Add(new T_Flow_Access { Flow_ID = node.ID, User_ID = id });
             Add(new T_Flow_Access { Flow_ID = flow.ID, User_ID = id });
+            Add(new T_Flow_Access { Flow_ID = sibling.ID, User_ID = id });
             HttpClient client = await App.SignIn("access_remover");
 
+            // The node stays while the user keeps another flow under it.
             Assert.Contains("Accesos removidos correctamente", await Answer(client, 1, "hola", "Accesos", "Quitar acceso", "Bot Sin Acceso", "Nodo Q", "Flujo Q", "third_user"));
+            Assert.Equal(new int?[] { node.ID, sibling.ID }, Db(db => db.T_Flow_Access.Where(u => u.User_ID == id).OrderBy(u => u.Flow_ID).Select(u => u.Flow_ID).ToArray()));
+            await Answer(client, 1, "Si", "Bot Sin Acceso", "Nodo Q", "Flujo R", "third_user");
             Assert.Equal(0, Db(db => db.T_Flow_Access.Count(u => u.User_ID == id)));
         }
     }

@@ -12,7 +12,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Create([FromBody] Api_Flow_Body Body)
         {
-            var db = new DataDBContext();
+            using var db = new DataDBContext();
 
             Api_Flow_Response response = new Api_Flow_Response();
             List<ResponseElement> ResponseArray = new List<ResponseElement>();
@@ -505,7 +505,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Update([FromBody] Api_Flow_Body Body)
         {
-            var db = new DataDBContext();
+            using var db = new DataDBContext();
 
             Api_Flow_Response response = new Api_Flow_Response();
             List<ResponseElement> ResponseArray = new List<ResponseElement>();
@@ -1027,7 +1027,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Delete([FromBody] Api_Flow_Body Body)
         {
-            var db = new DataDBContext();
+            using var db = new DataDBContext();
 
             Api_Flow_Response response = new Api_Flow_Response();
             List<ResponseElement> ResponseArray = new List<ResponseElement>();

@@ -187,7 +187,7 @@ namespace Chat_Bot.Controllers
                     }
                     else if (Body.Status == 3)
                     {
-                        var Data = Body.Message.Split("\n");
+                        var Data = Body.Message.Split("\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
                         var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
 
@@ -586,7 +586,7 @@ namespace Chat_Bot.Controllers
                     }
                     else if (Body.Status == 3)
                     {
-                        var Data = Body.Message.Split("\n");
+                        var Data = Body.Message.Split("\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
                         var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
 
@@ -628,9 +628,11 @@ namespace Chat_Bot.Controllers
                                 if (List_Variable3 != null)
                                 {
                                     var List_Variable4 = ctx.T_Flow_Access.Where(u => u.User_ID == List_Variable3.ID && u.Flow_ID == item).FirstOrDefault();
-                                    if (List_Variable4 != null)
+                                    // A parent flow keeps its access while the user still has access to another flow under it.
+                                    if (List_Variable4 != null && (item == List_Child_Flows[0] || !ctx.T_Flow_Access.Any(a => a.User_ID == List_Variable3.ID && ctx.T_Flows.Any(f => f.ID == a.Flow_ID && f.Parent == item))))
                                     {
                                         ctx.T_Flow_Access.Remove(List_Variable4);
+                                        ctx.SaveChanges();
                                     }
                                 }
                             }

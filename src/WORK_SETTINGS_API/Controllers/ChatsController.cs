@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Chat_Bot.Classes.Home;
 using Chat_Bot.Models;
 using Microsoft.AspNetCore.Mvc;
@@ -15,7 +16,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Create([FromBody] Api_Flow_Body Body)
         {
-            DataDBContext db = new DataDBContext();
+            using DataDBContext db = new DataDBContext();
             Api_Flow_Response FlowApi = new Api_Flow_Response();
             List<ResponseElement> FlowApiResponse = new List<ResponseElement>();
             try
@@ -76,7 +77,7 @@ namespace Chat_Bot.Controllers
                     T_Chats ChatRegistered = db.T_Chats.Where(u => u.Department == Body.ListInputs.Inputs[0].Response && u.Location_ID == Usuario.Location_ID).FirstOrDefault();
                     if (ChatRegistered != null)
                     {
-                        FlowApiResponse.Add(new ResponseElement { Text = "El chat bot con nombre " + Body.ListInputs.Inputs[0].Response + "" +
+                        FlowApiResponse.Add(new ResponseElement { Text = "El chat bot con nombre " + WebUtility.HtmlEncode(Body.ListInputs.Inputs[0].Response) + "" +
                             " ya fue creado con anterioridad, intente con otro nombre porfavor" });
                         FlowApiResponse.Add(new ResponseElement { Text = "¿Puedes enviarme los siguientes datos del chat bot?" });
                         List<QuestionElement.InputListValues> Inputs = new List<QuestionElement.InputListValues>();
@@ -137,7 +138,7 @@ namespace Chat_Bot.Controllers
 
                     });
                     db.SaveChanges();
-                    FlowApiResponse.Add(new ResponseElement { Text = "El chat bot con nombre " + Body.ListInputs.Inputs[0].Response + "" +
+                    FlowApiResponse.Add(new ResponseElement { Text = "El chat bot con nombre " + WebUtility.HtmlEncode(Body.ListInputs.Inputs[0].Response) + "" +
                             " fue creado correctamente, le gustaria crear otro chat bot?" });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Success = 1;
@@ -259,7 +260,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Update([FromBody] Api_Flow_Body Body)
         {
-            DataDBContext db = new DataDBContext();
+            using DataDBContext db = new DataDBContext();
             Api_Flow_Response FlowApi = new Api_Flow_Response();
             List<ResponseElement> FlowApiResponse = new List<ResponseElement>();
             List<QuestionElement.SelectOptions> Selects;
@@ -335,12 +336,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Seleccionaste el bot " + Chat.Department + " estos son sus datos" +
-                       "<br>&#x1F3E2; Departamento: " + Chat.Department +
-                       "<br>&#x1F30E; Area: " + Chat.Area +
-                       "<br>&#x1F4DD; Descripcion: " + Chat.Description +
+                        Text = "Seleccionaste el bot " + WebUtility.HtmlEncode(Chat.Department) + " estos son sus datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(Chat.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(Chat.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(Chat.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + Chat.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -536,12 +537,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Modificaste el bot " + ChatUpdate.Department + " estos son sus nuevos datos" +
-                       "<br>&#x1F3E2; Departamento: " + ChatUpdate.Department +
-                       "<br>&#x1F30E; Area: " + ChatUpdate.Area +
-                       "<br>&#x1F4DD; Descripcion: " + ChatUpdate.Description +
+                        Text = "Modificaste el bot " + WebUtility.HtmlEncode(ChatUpdate.Department) + " estos son sus nuevos datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(ChatUpdate.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(ChatUpdate.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(ChatUpdate.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + ChatUpdate.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -606,12 +607,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Modificaste el bot " + ChatUpdate.Department + " estos son sus nuevos datos" +
-                       "<br>&#x1F3E2; Departamento: " + ChatUpdate.Department +
-                       "<br>&#x1F30E; Area: " + ChatUpdate.Area +
-                       "<br>&#x1F4DD; Descripcion: " + ChatUpdate.Description +
+                        Text = "Modificaste el bot " + WebUtility.HtmlEncode(ChatUpdate.Department) + " estos son sus nuevos datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(ChatUpdate.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(ChatUpdate.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(ChatUpdate.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + ChatUpdate.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -676,12 +677,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Modificaste el bot " + ChatUpdate.Department + " estos son sus nuevos datos" +
-                       "<br>&#x1F3E2; Departamento: " + ChatUpdate.Department +
-                       "<br>&#x1F30E; Area: " + ChatUpdate.Area +
-                       "<br>&#x1F4DD; Descripcion: " + ChatUpdate.Description +
+                        Text = "Modificaste el bot " + WebUtility.HtmlEncode(ChatUpdate.Department) + " estos son sus nuevos datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(ChatUpdate.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(ChatUpdate.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(ChatUpdate.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + ChatUpdate.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -755,12 +756,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Modificaste el bot " + ChatUpdate.Department + " estos son sus nuevos datos" +
-                       "<br>&#x1F3E2; Departamento: " + ChatUpdate.Department +
-                       "<br>&#x1F30E; Area: " + ChatUpdate.Area +
-                       "<br>&#x1F4DD; Descripcion: " + ChatUpdate.Description +
+                        Text = "Modificaste el bot " + WebUtility.HtmlEncode(ChatUpdate.Department) + " estos son sus nuevos datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(ChatUpdate.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(ChatUpdate.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(ChatUpdate.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + ChatUpdate.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -815,6 +816,7 @@ namespace Chat_Bot.Controllers
                     {
                         Directory.CreateDirectory(path1);
                     }
+                    Body.UploadesFiles[0].FileName = Path.GetFileName(Body.UploadesFiles[0].FileName);
                     string FinalFilePath = Path.Combine(path1, Body.UploadesFiles[0].FileName);
                     System.IO.File.WriteAllBytes(FinalFilePath, Body.UploadesFiles[0].Content);
                     ChatUpdate.Avatar = Body.UploadesFiles[0].FileName;
@@ -833,12 +835,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Modificaste el bot " + ChatUpdate.Department + " estos son sus nuevos datos" +
-                       "<br>&#x1F3E2; Departamento: " + ChatUpdate.Department +
-                       "<br>&#x1F30E; Area: " + ChatUpdate.Area +
-                       "<br>&#x1F4DD; Descripcion: " + ChatUpdate.Description +
+                        Text = "Modificaste el bot " + WebUtility.HtmlEncode(ChatUpdate.Department) + " estos son sus nuevos datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(ChatUpdate.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(ChatUpdate.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(ChatUpdate.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + Pictures.Value + ChatUpdate.ID + "\\" + Body.UploadesFiles[0].FileName + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + Pictures.Value + ChatUpdate.ID + "\\" + WebUtility.HtmlEncode(Body.UploadesFiles[0].FileName) + "\" alt=\"\" />"
                     });
                     responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
@@ -912,7 +914,7 @@ namespace Chat_Bot.Controllers
         [HttpPost("[action]")]
         public ActionResult Delete([FromBody] Api_Flow_Body Body)
         {
-            DataDBContext db = new DataDBContext();
+            using DataDBContext db = new DataDBContext();
             Api_Flow_Response FlowApi = new Api_Flow_Response();
             List<ResponseElement> FlowApiResponse = new List<ResponseElement>();
             try
@@ -984,12 +986,12 @@ namespace Chat_Bot.Controllers
                     }
                     FlowApiResponse.Add(new ResponseElement
                     {
-                        Text = "Seleccionaste el bot " + Chat.Department + " estos son sus datos" +
-                       "<br>&#x1F3E2; Departamento: " + Chat.Department +
-                       "<br>&#x1F30E; Area: " + Chat.Area +
-                       "<br>&#x1F4DD; Descripcion: " + Chat.Description +
+                        Text = "Seleccionaste el bot " + WebUtility.HtmlEncode(Chat.Department) + " estos son sus datos" +
+                       "<br>&#x1F3E2; Departamento: " + WebUtility.HtmlEncode(Chat.Department) +
+                       "<br>&#x1F30E; Area: " + WebUtility.HtmlEncode(Chat.Area) +
+                       "<br>&#x1F4DD; Descripcion: " + WebUtility.HtmlEncode(Chat.Description) +
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
-                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + Chat.Avatar + "\" alt=\"\" />"
+                        "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\" />"
                     });
                     responseText1 = "Estas seguro que deseas eliminar este chat?, esta accion eliminara todos los flujos asociados a el";
                     defaultInput = "Seleccionar una opcion...";

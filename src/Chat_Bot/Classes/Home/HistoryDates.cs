@@ -18,11 +18,11 @@ namespace Chat_Bot.Classes.Home
         {
             DatesValues datesValues = new DatesValues()
             {
-                JUST_NOW = db.T_Translations.Where(u => u.Parameter == "JUST_NOW" && u.Language_ID == language).FirstOrDefault().Value,
-                MINUTES_AGO = db.T_Translations.Where(u => u.Parameter == "MINUTES_AGO" && u.Language_ID == language).FirstOrDefault().Value,
-                HOURS_AGO = db.T_Translations.Where(u => u.Parameter == "HOURS_AGO" && u.Language_ID == language).FirstOrDefault().Value,
-                YESTERDAY = db.T_Translations.Where(u => u.Parameter == "YESTERDAY" && u.Language_ID == language).FirstOrDefault().Value,
-                DAYS_AGO = db.T_Translations.Where(u => u.Parameter == "DAYS_AGO" && u.Language_ID == language).FirstOrDefault().Value,
+                JUST_NOW = db.T_Translations.Where(u => u.Parameter == "JUST_NOW" && u.Language_ID == language).FirstOrDefault()?.Value,
+                MINUTES_AGO = db.T_Translations.Where(u => u.Parameter == "MINUTES_AGO" && u.Language_ID == language).FirstOrDefault()?.Value,
+                HOURS_AGO = db.T_Translations.Where(u => u.Parameter == "HOURS_AGO" && u.Language_ID == language).FirstOrDefault()?.Value,
+                YESTERDAY = db.T_Translations.Where(u => u.Parameter == "YESTERDAY" && u.Language_ID == language).FirstOrDefault()?.Value,
+                DAYS_AGO = db.T_Translations.Where(u => u.Parameter == "DAYS_AGO" && u.Language_ID == language).FirstOrDefault()?.Value,
             };
             return datesValues;
         }

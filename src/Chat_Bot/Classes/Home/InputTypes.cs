@@ -90,6 +90,9 @@ namespace Chat_Bot.Classes.Home
             return "/" + (path + name).Replace('\\', '/');
         }
 
+        // Option text may hold character references (the emoji) but no markup.
+        private static string NoMarkup(string text) => text?.Replace("<", "&lt;").Replace(">", "&gt;");
+
         // The footer input for the question: every form carries the class InputElement.
         private static string Question(QuestionElement question, string icon)
         {
@@ -102,7 +105,7 @@ namespace Chat_Bot.Classes.Home
                 string Select = "<select id=\"Message\" class=\"InputElement\" data-send=\"change\"><option value=\"\" disabled selected>" + WebUtility.HtmlEncode(question.Select.Default) + "</option>";
                 foreach (var Option in question.Select.Options ?? new List<QuestionElement.SelectOptions>())
                 {
-                    Select += "<option value=\"" + WebUtility.HtmlEncode(Option.Value) + "\"" + (Option.Selected ? " selected" : "") + ">" + icon + " " + Option.freeText + " " + WebUtility.HtmlEncode(Option.Value) + "</option>";
+                    Select += "<option value=\"" + WebUtility.HtmlEncode(Option.Value) + "\"" + (Option.Selected ? " selected" : "") + ">" + icon + " " + NoMarkup(Option.freeText) + " " + WebUtility.HtmlEncode(Option.Value) + "</option>";
                 }
                 return Select + "</select>";
             }
@@ -115,7 +118,7 @@ namespace Chat_Bot.Classes.Home
                 }
                 foreach (var Option in question.List.Options ?? new List<QuestionElement.ListOptions>())
                 {
-                    List += "<button type=\"button\" class=\"ListOption\" value=\"" + WebUtility.HtmlEncode(Option.Value) + "\">" + icon + " " + Option.freeText + " " + WebUtility.HtmlEncode(Option.Value) + "</button>";
+                    List += "<button type=\"button\" class=\"ListOption\" value=\"" + WebUtility.HtmlEncode(Option.Value) + "\">" + icon + " " + NoMarkup(Option.freeText) + " " + WebUtility.HtmlEncode(Option.Value) + "</button>";
                 }
                 return List + "</div>";
             }
@@ -134,7 +137,7 @@ namespace Chat_Bot.Classes.Home
                         Table += "<select><option value=\"\">" + WebUtility.HtmlEncode(Row.Response.Select.Default) + "</option>";
                         foreach (var Option in Row.Response.Select.Options ?? new List<QuestionElement.InputListValuesResponseSelectOptions>())
                         {
-                            Table += "<option value=\"" + WebUtility.HtmlEncode(Option.Value) + "\"" + (Option.Selected ? " selected" : "") + ">" + Option.freeText + " " + WebUtility.HtmlEncode(Option.Value) + "</option>";
+                            Table += "<option value=\"" + WebUtility.HtmlEncode(Option.Value) + "\"" + (Option.Selected ? " selected" : "") + ">" + NoMarkup(Option.freeText) + " " + WebUtility.HtmlEncode(Option.Value) + "</option>";
                         }
                         Table += "</select>";
                     }

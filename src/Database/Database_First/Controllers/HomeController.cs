@@ -15,6 +15,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Net;
+using System.Text.RegularExpressions;
 using static Chat_Bot.Classes.Home.Api_Flow_Body;
 using static Chat_Bot.Classes.Home.QuestionElement;
 
@@ -31,6 +32,9 @@ namespace Chat_Bot.Controllers
         {
             _logger = logger;
         }
+
+        // The user's own message shows as text: only the tags of a table answer and the <br> of the uploaded names stay markup.
+        private static string User_Message(string Message) => Regex.Replace(Message ?? "", "</?(table|tbody|tr|td|br)>|<|>", m => m.Length > 1 ? m.Value : WebUtility.HtmlEncode(m.Value));
 
 
         [Authorize]
@@ -71,7 +75,7 @@ namespace Chat_Bot.Controllers
 
                 string ID_RAND = Guid.NewGuid().ToString();
 
-                string MSG = "<div id=\"" + ID_RAND + "\" class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + MESSAGE + "</div></div></div>";
+                string MSG = "<div id=\"" + ID_RAND + "\" class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(MESSAGE) + "</div></div></div>";
 
                 /////////////////////////////////////////////////////////////////////////////////////////////
                 db.T_History.Add(new T_History
@@ -378,7 +382,12 @@ namespace Chat_Bot.Controllers
                     {
                         int Parent_ID = Convert.ToInt32(FLOW_STEP_VALUE.Value);
                         T_Flows Coincidencia = db.T_Flows.Where(u => u.Name.ToLower() == MESSAGE.ToLower() && u.Chat_ID == CHAT && u.Parent == Parent_ID && u.Status == 1 && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                        
+                        if (Coincidencia == null)
+                        {
+                            Api_Response.Response = new List<ResponseElement> { new ResponseElement { Text = Message_No_Found } };
+                            Api_Response.Question = new Chat_Bot.Classes.Home.QuestionElement { Input = new QuestionElement.InputElement { Placeholder = Hello } };
+                            return Ok(Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage));
+                        }
                         
                         Variables_FLOW_Response = Coincidencia.Prefix;
 
@@ -511,9 +520,9 @@ namespace Chat_Bot.Controllers
                         });
                     }
 
-                    var clientHandler = new HttpClientHandler();
+                    using var clientHandler = new HttpClientHandler();
 
-                    var client = new HttpClient(clientHandler);
+                    using var client = new HttpClient(clientHandler);
 
                     // Configurar el tiempo máximo de espera
                     client.Timeout = TimeSpan.FromSeconds(1200); // 1200 segundos
@@ -546,7 +555,7 @@ namespace Chat_Bot.Controllers
                                     InputListValues.Add(new Api_Flow_Body.InputList.InputListValues
                                     {
                                         Question = tds[0].InnerText.Trim(),
-                                        Response = tds[1].InnerText.Trim()
+                                        Response = ""
                                     });
                                 }
 
@@ -759,7 +768,7 @@ namespace Chat_Bot.Controllers
                     var FetchPath = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault();
                     string Path_Chats = FetchPath.Value + Chat.ID + "/";
 
-                    Table_Chats = Table_Chats + "<div style=\"cursor: pointer;display:flex\" id=\"Chat_" + Chat.ID + "\" class=\"msg Chats_Contacts online " + Active + "\" onclick=\"openRightSide(" + Chat.ID + ")\"><img class=\"msg-profile\" src=\"" + Path_Chats + Chat.Avatar + "\" alt=\"\" /><div class=\"msg-detail\"><div class=\"msg-content row\"><div class=\"col-md-12\"><div class=\"msg-username\">" + Name_Companie + "<span style=\"font-size: 10px;white-space:nowrap;\" id=\"Preview_Hr_" + Chat.ID + "\" class=\"msg-date\">" + Name_City + "</span></div></div><div class=\"col-md-12\"><span style=\"font-size: 12px; white-space: nowrap;\" id=\"Preview_" + Chat.ID + "\" class=\"msg-message\">" + previe + "</span></div></div></div></div>";
+                    Table_Chats = Table_Chats + "<div style=\"cursor: pointer;display:flex\" id=\"Chat_" + Chat.ID + "\" class=\"msg Chats_Contacts online " + Active + "\" onclick=\"openRightSide(" + Chat.ID + ")\"><img class=\"msg-profile\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\" /><div class=\"msg-detail\"><div class=\"msg-content row\"><div class=\"col-md-12\"><div class=\"msg-username\">" + WebUtility.HtmlEncode(Name_Companie) + "<span style=\"font-size: 10px;white-space:nowrap;\" id=\"Preview_Hr_" + Chat.ID + "\" class=\"msg-date\">" + WebUtility.HtmlEncode(Name_City) + "</span></div></div><div class=\"col-md-12\"><span style=\"font-size: 12px; white-space: nowrap;\" id=\"Preview_" + Chat.ID + "\" class=\"msg-message\">" + WebUtility.HtmlEncode(previe) + "</span></div></div></div></div>";
 
 
                 }
@@ -933,7 +942,7 @@ namespace Chat_Bot.Controllers
 
                 foreach (string Proper in Detail)
                 {
-                    Proper_String = Proper_String + Proper + "<br>";
+                    Proper_String = Proper_String + WebUtility.HtmlEncode(Proper) + "<br>";
                 }
 
                 string MessageHistory = "";
@@ -955,13 +964,13 @@ namespace Chat_Bot.Controllers
                     if (Hostory.Origin == 1)
                     {
 
-                        MessageHistory = MessageHistory + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistory = MessageHistory + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Hostory.Message) + "</div></div></div>";
                     }
 
                     if (Hostory.Origin == 2)
                     {
 
-                        MessageHistory = MessageHistory + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + Chat.Avatar + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistory = MessageHistory + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
                     }
 
 
@@ -1053,13 +1062,13 @@ namespace Chat_Bot.Controllers
                     if (Hostory.Origin == 1)
                     {
 
-                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Hostory.Message) + "</div></div></div>";
                     }
 
                     if (Hostory.Origin == 2)
                     {
 
-                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + Chat.Avatar + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
                     }
 
 
@@ -1214,7 +1223,7 @@ namespace Chat_Bot.Controllers
 
 
         [HttpGet]
-        public FileResult Dwnload(string Route, int CHAT, string filename)
+        public IActionResult Dwnload(string Route, int CHAT, string filename)
         {
             try
             {
@@ -1227,7 +1236,11 @@ namespace Chat_Bot.Controllers
 
                 var Flow_VALUE = db.T_Variables.Where(u => u.User_ID == Username.ID && u.Name == "FLOW_STEP_VALUE" && u.Chat_ID == Chat_Name.ID).FirstOrDefault();
 
-                string linkPath = Path.Combine("wwwroot", Route.Replace('\\', Path.DirectorySeparatorChar));
+                string linkPath = Path.GetFullPath(Path.Combine("wwwroot", Route.Replace('\\', Path.DirectorySeparatorChar)));
+                if (!linkPath.StartsWith(Path.GetFullPath("wwwroot") + Path.DirectorySeparatorChar))
+                {
+                    return NotFound();
+                }
 
 
                 byte[] fileBytes = System.IO.File.ReadAllBytes(linkPath);
@@ -1235,7 +1248,7 @@ namespace Chat_Bot.Controllers
             }
             catch (Exception ex)
             {
-               return null;
+                return StatusCode(500, ex.Message);
             }
         }
 
@@ -1325,7 +1338,7 @@ namespace Chat_Bot.Controllers
 
 
 
-                    string filePath = Path.Combine(linkPath, file.FileName);
+                    string filePath = Path.Combine(linkPath, Path.GetFileName(file.FileName));
 
                     if (file.Length > 0)
                     {
@@ -1463,7 +1476,7 @@ namespace Chat_Bot.Controllers
 
 
 
-                    string filePath = Path.Combine(linkPath, file.FileName);
+                    string filePath = Path.Combine(linkPath, Path.GetFileName(file.FileName));
 
                     if (file.Length > 0)
                     {
@@ -1473,7 +1486,7 @@ namespace Chat_Bot.Controllers
                         }
                     }
 
-                    User_Name.Picture = file.FileName;
+                    User_Name.Picture = Path.GetFileName(file.FileName);
 
                 }
 
