@@ -109,7 +109,6 @@ namespace Chat_Bot.Controllers
         [HttpPost]
         public async Task<IActionResult> Answer(string MESSAGE, int CHAT)
         {
-            Response Response_Object = new Response();
             Api_Flow_Response Api_Response = new Api_Flow_Response();
 
             try
@@ -123,7 +122,7 @@ namespace Chat_Bot.Controllers
                 T_Chats Chat = db.T_Chats.Where(u => u.ID == CHAT).FirstOrDefault();
 
                 string Pintar_msg = "";
-                decimal? Lanugage = 0;
+                decimal? Language = 0;
                 string Variables_FLOW_Response = "";
 
 
@@ -134,26 +133,20 @@ namespace Chat_Bot.Controllers
                 string Message_Welcome = "";
                 string Message_Select = "";
 
-                var Return_Menu_Message_Fetch = db.T_Translations.Where(u => u.Parameter == "HELLO_INPUT" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Hello = Return_Menu_Message_Fetch.Value;
+                Hello = db.T_Translations.Where(u => u.Parameter == "HELLO_INPUT" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
-                var Return_Menu_Fetch = db.T_Translations.Where(u => u.Parameter == "RETURN_MESSAGE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Return_Menu = Return_Menu_Fetch.Value;
+                Return_Menu = db.T_Translations.Where(u => u.Parameter == "RETURN_MESSAGE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
-                var DetailFetch = db.T_Translations.Where(u => u.Parameter == "GENERAL_EMPTY_RESPONSE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Message_No_Found = DetailFetch.Value;
+                Message_No_Found = db.T_Translations.Where(u => u.Parameter == "GENERAL_EMPTY_RESPONSE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
-                var DetailFetch2 = db.T_Translations.Where(u => u.Parameter == "HELLO" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Message_Hello = DetailFetch2.Value;
+                Message_Hello = db.T_Translations.Where(u => u.Parameter == "HELLO" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
-                var DetailFetch4 = db.T_Translations.Where(u => u.Parameter == "WELCOME_MESSAGE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Message_Welcome = DetailFetch4.Value;
+                Message_Welcome = db.T_Translations.Where(u => u.Parameter == "WELCOME_MESSAGE" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
-                var DetailFetch5 = db.T_Translations.Where(u => u.Parameter == "SELECT_OPTIONS" && u.Language_ID == User_Name.Language_ID).FirstOrDefault();
-                Message_Select = DetailFetch5.Value;
+                Message_Select = db.T_Translations.Where(u => u.Parameter == "SELECT_OPTIONS" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
 
-                Lanugage = Country.Language_ID;
+                Language = Country.Language_ID;
 
                 string LoadingMessage = db.T_Translations.Where(u => u.Parameter == "STATUS_LABEL" && u.Language_ID == User_Name.Language_ID).FirstOrDefault().Value;
 
@@ -285,7 +278,7 @@ namespace Chat_Bot.Controllers
                     };
                     
 
-                    Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage);
+                    Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Language, LoadingMessage);
 
 
                     FLOW_STEP.Value = "1";
@@ -371,7 +364,7 @@ namespace Chat_Bot.Controllers
                         new ResponseElement {Text = Flow_Actual.Prefix}
                     };
 
-                        Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage);
+                        Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Language, LoadingMessage);
                         FLOW_STEP_VALUE.Value = Convert.ToString(Flow_Actual.Parent);
                         db.SaveChanges();
 
@@ -386,7 +379,7 @@ namespace Chat_Bot.Controllers
                         {
                             Api_Response.Response = new List<ResponseElement> { new ResponseElement { Text = Message_No_Found } };
                             Api_Response.Question = new Chat_Bot.Classes.Home.QuestionElement { Input = new QuestionElement.InputElement { Placeholder = Hello } };
-                            return Ok(Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage));
+                            return Ok(Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Language, LoadingMessage));
                         }
                         
                         Variables_FLOW_Response = Coincidencia.Prefix;
@@ -404,7 +397,7 @@ namespace Chat_Bot.Controllers
                         else
                         {
 
-                            int Flow_ID = (int)Coincidencia.ID;
+                            int Flow_ID = Coincidencia.ID;
 
                             List<T_Flows> Table_Flows = db.T_Flows.Where(u => u.Chat_ID == CHAT && u.Parent == Flow_ID && u.Status == 1 && u.Language_ID == User_Name.Language_ID).ToList();
 
@@ -469,7 +462,7 @@ namespace Chat_Bot.Controllers
                         new ResponseElement {Text = Variables_FLOW_Response}
                     };
 
-                            Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage);
+                            Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Language, LoadingMessage);
                             FLOW_STEP_VALUE.Value = Convert.ToString(Coincidencia.ID);
                             db.SaveChanges();
 
@@ -609,9 +602,7 @@ namespace Chat_Bot.Controllers
 
                     // Obtenemos nuestro objeto heredado de la api, en este caso convertimos la respuesta en texto plano
 
-                    string RESPONSEMESSAJE = await response.Content.ReadAsStringAsync();
-
-                    string responseMsg = RESPONSEMESSAJE;
+                    string responseMsg = await response.Content.ReadAsStringAsync();
 
 
                     if (response.StatusCode != HttpStatusCode.OK)
@@ -632,7 +623,7 @@ namespace Chat_Bot.Controllers
 
 
 
-                        Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Lanugage, LoadingMessage);
+                        Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, "", CHAT, User_Name.ID, Language, LoadingMessage);
 
 
                         return Ok(Pintar_msg);
@@ -665,7 +656,7 @@ namespace Chat_Bot.Controllers
 
                     string path = "temp\\"+ User_Name.Location_ID + "\\" + CHAT+ "\\" + Flow.ID + "\\" + User_Name.Username + "\\";
 
-                    Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, path, CHAT, User_Name.ID, Lanugage, LoadingMessage);
+                    Pintar_msg = Chat_Bot.Classes.Home.InputTypes.HtmlInput(db, Api_Response, Icon.Value, path, CHAT, User_Name.ID, Language, LoadingMessage);
 
 
                     return Ok(Pintar_msg);
@@ -709,7 +700,7 @@ namespace Chat_Bot.Controllers
 
                 if (Last_History != null)
                 {
-                    First_Chat = Last_History.Area_ID == null ? null : (decimal?)Convert.ToDecimal(Last_History.Area_ID);
+                    First_Chat = Last_History.Area_ID;
                 }
 
 
@@ -751,10 +742,10 @@ namespace Chat_Bot.Controllers
 
                     string Active = "";
 
-                    if ((decimal)Chat.ID == Selected_chat)
+                    if (Chat.ID == Selected_chat)
                     {
                         Active = "active";
-                        First_Chat = (decimal?)Chat.ID;
+                        First_Chat = Chat.ID;
                     }
                     else
                     {
@@ -954,23 +945,23 @@ namespace Chat_Bot.Controllers
 
                 HistoryDates.DatesValues Translation = HistoryDates.TraductionDates(db, User_Name.Language_ID);
 
-                foreach (T_History Hostory in History.OrderBy(u => u.ID))
+                foreach (T_History Record in History.OrderBy(u => u.ID))
                 {
 
-                    DateTime dt = Convert.ToDateTime(Hostory.Date_Record);
+                    DateTime dt = Convert.ToDateTime(Record.Date_Record);
 
                     string Date_String = HistoryDates.GetRelativeDateTimeString(dt, Translation);
 
-                    if (Hostory.Origin == 1)
+                    if (Record.Origin == 1)
                     {
 
-                        MessageHistory = MessageHistory + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Hostory.Message) + "</div></div></div>";
+                        MessageHistory = MessageHistory + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Record.Message) + "</div></div></div>";
                     }
 
-                    if (Hostory.Origin == 2)
+                    if (Record.Origin == 2)
                     {
 
-                        MessageHistory = MessageHistory + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistory = MessageHistory + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Record.Message + "</div></div></div>";
                     }
 
 
@@ -1052,23 +1043,23 @@ namespace Chat_Bot.Controllers
                 string Path_Chats = FetchPath.Value + Chat.ID + "/";
 
                 HistoryDates.DatesValues Translation = HistoryDates.TraductionDates(db, User_Name.Language_ID);
-                foreach (T_History Hostory in History.OrderBy(u => u.ID))
+                foreach (T_History Record in History.OrderBy(u => u.ID))
                 {
 
-                    DateTime dt = Convert.ToDateTime(Hostory.Date_Record);
+                    DateTime dt = Convert.ToDateTime(Record.Date_Record);
 
                     string Date_String = HistoryDates.GetRelativeDateTimeString(dt, Translation);
 
-                    if (Hostory.Origin == 1)
+                    if (Record.Origin == 1)
                     {
 
-                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Hostory.Message) + "</div></div></div>";
+                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg owner\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Preview_Image + "\" alt=\"\" /><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + User_Message(Record.Message) + "</div></div></div>";
                     }
 
-                    if (Hostory.Origin == 2)
+                    if (Record.Origin == 2)
                     {
 
-                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Hostory.Message + "</div></div></div>";
+                        MessageHistoryReturn = MessageHistoryReturn + "<div class=\"chat-msg\"><div class=\"chat-msg-profile\"><img class=\"chat-msg-img\" src=\"" + Path_Chats + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\"><div class=\"chat-msg-date\">" + Date_String + "</div></div><div class=\"chat-msg-content\"><div class=\"chat-msg-text\">" + Record.Message + "</div></div></div>";
                     }
 
 
@@ -1126,11 +1117,11 @@ namespace Chat_Bot.Controllers
             {
                 T_Users User_Name = db.T_Users.Where(u => u.Username == User.Identity.Name).FirstOrDefault();
 
-               var Laguages = db.T_Languages.ToList();
+               var Languages = db.T_Languages.ToList();
 
                 List<SelectListItem> Options = new List<SelectListItem>();
 
-                foreach(var Option in Laguages)
+                foreach(var Option in Languages)
                 {
                     Options.Add(new SelectListItem
                     {

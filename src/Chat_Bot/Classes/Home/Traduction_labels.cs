@@ -15,8 +15,4 @@ namespace Chat_Bot.Classes.Home
         public string Support_Label { get; set; }
         public string Sound_Label { get; set; }
     }
-
-    public class Response
-    {
-    }
 }
