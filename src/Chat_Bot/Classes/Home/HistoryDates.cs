@@ -61,7 +61,7 @@ namespace Chat_Bot.Classes.Home
                 return YESTERDAY;
             }
             //Days - up to day 6
-            else if (((TimeSpan)ts_diff).TotalDays < 7 && ((TimeSpan)ts_diff).TotalDays > 1)
+            else if (ts_diff.TotalDays < 7 && ts_diff.TotalDays > 1)
             {
                 int Value = (int)ts_diff.TotalDays;
                 return Value.ToString() + " " + DAYS_AGO;
