@@ -265,16 +265,14 @@ namespace Chat_Bot.Controllers
             List<ResponseElement> FlowApiResponse = new List<ResponseElement>();
             List<QuestionElement.SelectOptions> Selects;
             string defaultInput = "";
-            string responseText1;
+            string responseText;
 
             try
             {
                 if (Body.Status == 0)
                 {
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
-                    responseText1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     var User_Name = db.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
                     var Location = db.T_Locations.Where(u => u.ID == User_Name.Location_ID).FirstOrDefault();
@@ -295,7 +293,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 1;
                     return Ok(FlowApi);
@@ -323,8 +321,6 @@ namespace Chat_Bot.Controllers
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault().Value;
                     var BotPictures = Pictures + Chat.ID.ToString() + "/";
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (Chat.Status == 0)
                     {
@@ -343,7 +339,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -378,7 +374,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -468,12 +464,9 @@ namespace Chat_Bot.Controllers
                         return Ok(FlowApi);
                     }
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    string responseText2 = "";
-                    string responseText3 = "";
-                    responseText2 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
-                    responseText3 = "No se ha elegido una opcion valida";
+                    string invalidOptionText = "No se ha elegido una opcion valida";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
                         Value = "Departamento",
@@ -507,8 +500,8 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText3 });
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText2 });
+                    FlowApiResponse.Add(new ResponseElement { Text = invalidOptionText });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -524,8 +517,6 @@ namespace Chat_Bot.Controllers
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault().Value;
                     var BotPictures = Pictures + ChatUpdate.ID.ToString() + "/";
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (ChatUpdate.Status == 0)
                     {
@@ -544,7 +535,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -579,7 +570,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -594,8 +585,6 @@ namespace Chat_Bot.Controllers
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault().Value;
                     var BotPictures = Pictures + ChatUpdate.ID.ToString() + "/";
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (ChatUpdate.Status == 0)
                     {
@@ -614,7 +603,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -649,7 +638,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -664,8 +653,6 @@ namespace Chat_Bot.Controllers
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault().Value;
                     var BotPictures = Pictures + ChatUpdate.ID.ToString() + "/";
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (ChatUpdate.Status == 0)
                     {
@@ -684,7 +671,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -719,7 +706,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -743,8 +730,6 @@ namespace Chat_Bot.Controllers
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault().Value;
                     var BotPictures = Pictures + ChatUpdate.ID.ToString() + "/";
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (ChatUpdate.Status == 0)
                     {
@@ -763,7 +748,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(ChatUpdate.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -798,7 +783,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -810,20 +795,18 @@ namespace Chat_Bot.Controllers
                     var ChatUpdate = db.T_Chats.Where(u => u.Department == ChatSave.Value && u.Location_ID == Username.Location_ID).FirstOrDefault();
                     string WorkingDirectory = Directory.GetCurrentDirectory();
                     var Pictures = db.T_Parameters.Where(u => u.Name == "DEPARTMENT_PICTURES").FirstOrDefault();
-                    string path1 = WorkingDirectory + "/wwwroot" + Pictures.Value + ChatUpdate.ID.ToString();
-                    bool AvatarExist = Directory.Exists(path1);
+                    string AvatarPath = WorkingDirectory + "/wwwroot" + Pictures.Value + ChatUpdate.ID.ToString();
+                    bool AvatarExist = Directory.Exists(AvatarPath);
                     if (!AvatarExist)
                     {
-                        Directory.CreateDirectory(path1);
+                        Directory.CreateDirectory(AvatarPath);
                     }
                     Body.UploadesFiles[0].FileName = Path.GetFileName(Body.UploadesFiles[0].FileName);
-                    string FinalFilePath = Path.Combine(path1, Body.UploadesFiles[0].FileName);
+                    string FinalFilePath = Path.Combine(AvatarPath, Body.UploadesFiles[0].FileName);
                     System.IO.File.WriteAllBytes(FinalFilePath, Body.UploadesFiles[0].Content);
                     ChatUpdate.Avatar = Body.UploadesFiles[0].FileName;
                     db.SaveChanges();
                     Selects = new List<QuestionElement.SelectOptions>();
-                    defaultInput = "";
-                    responseText1 = "";
                     String CurrentStatus = "";
                     if (ChatUpdate.Status == 0)
                     {
@@ -842,7 +825,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + Pictures.Value + ChatUpdate.ID + "\\" + WebUtility.HtmlEncode(Body.UploadesFiles[0].FileName) + "\" alt=\"\" />"
                     });
-                    responseText1 = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
+                    responseText = "A continuacion puedes ver las opciones disponibles, utiliza el selector de abajo para elegir";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -877,7 +860,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -922,10 +905,8 @@ namespace Chat_Bot.Controllers
                 if (Body.Status == 0)
                 {
                     var Selects = new List<QuestionElement.SelectOptions>();
-                    string defaultInput = "";
-                    string responseText1 = "";
-                    responseText1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
-                    defaultInput = "Seleccionar una opcion...";
+                    string responseText = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                    string defaultInput = "Seleccionar una opcion...";
                     var User_Name = db.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
                     var Location = db.T_Locations.Where(u => u.ID == User_Name.Location_ID).FirstOrDefault();
                     var Chats = db.T_Chats.Where(u => u.Location_ID == Location.ID).OrderBy(u => u.Department).ToList();
@@ -945,7 +926,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 1;
                     return Ok(FlowApi);
@@ -974,7 +955,7 @@ namespace Chat_Bot.Controllers
                     var BotPictures = Pictures + Chat.ID.ToString() + "/";
                     var Selects = new List<QuestionElement.SelectOptions>();
                     string defaultInput = "";
-                    string responseText1 = "";
+                    string responseText = "";
                     String CurrentStatus = "";
                     if (Chat.Status == 0)
                     {
@@ -993,7 +974,7 @@ namespace Chat_Bot.Controllers
                        "<br>&#x1F513; Estatus: " + CurrentStatus +
                         "<br>&#x1F4F7; Foto: <img style=\"height:44px;width:44px\" src=\"" + BotPictures + WebUtility.HtmlEncode(Chat.Avatar) + "\" alt=\"\" />"
                     });
-                    responseText1 = "Estas seguro que deseas eliminar este chat?, esta accion eliminara todos los flujos asociados a el";
+                    responseText = "Estas seguro que deseas eliminar este chat?, esta accion eliminara todos los flujos asociados a el";
                     defaultInput = "Seleccionar una opcion...";
                     Selects.Add(new QuestionElement.SelectOptions
                     {
@@ -1011,7 +992,7 @@ namespace Chat_Bot.Controllers
                             Options = Selects
                         }
                     };
-                    FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                    FlowApiResponse.Add(new ResponseElement { Text = responseText });
                     FlowApi.Response = FlowApiResponse;
                     FlowApi.Status = 2;
                     return Ok(FlowApi);
@@ -1078,10 +1059,8 @@ namespace Chat_Bot.Controllers
                     if (Body.Message == "Si")
                     {
                         var Selects = new List<QuestionElement.SelectOptions>();
-                        string defaultInput = "";
-                        string responseText1 = "";
-                        responseText1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
-                        defaultInput = "Seleccionar una opcion...";
+                        string responseText = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                        string defaultInput = "Seleccionar una opcion...";
                         var User_Name = db.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
                         var Location = db.T_Locations.Where(u => u.ID == User_Name.Location_ID).FirstOrDefault();
                         var Chats = db.T_Chats.Where(u => u.Location_ID == Location.ID).OrderBy(u => u.Department).ToList();
@@ -1101,7 +1080,7 @@ namespace Chat_Bot.Controllers
                                 Options = Selects
                             }
                         };
-                        FlowApiResponse.Add(new ResponseElement { Text = responseText1 });
+                        FlowApiResponse.Add(new ResponseElement { Text = responseText });
                         FlowApi.Response = FlowApiResponse;
                         FlowApi.Status = 1;
                         return Ok(FlowApi);
