@@ -21,12 +21,12 @@ namespace Chat_Bot.Controllers
                 {
                     if (Body.Status == 0)
                     {
-                        var Option_1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                        var Response_Text = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
                         var Question = "Seleccionar una opcion...";
 
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == List_Location!.ID).OrderBy(u => u.Department).ToList();
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == Location!.ID).OrderBy(u => u.Department).ToList();
                         foreach (var item in List_Chats)
                         {
                             List_Options.Add(new QuestionElement.SelectOptions
@@ -46,7 +46,7 @@ namespace Chat_Bot.Controllers
                         };
                         List_Response.Add(new ResponseElement
                         {
-                            Text = Option_1
+                            Text = Response_Text
                         });
                         Response.Response = List_Response;
                         Response.Status = 1;
@@ -55,48 +55,48 @@ namespace Chat_Bot.Controllers
                     else if (Body.Status == 1)
                     {
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Chat = ctx.T_Chats.Where(u => u.Department == Body.Message && u.Location_ID == List_Location!.ID).FirstOrDefault();
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        if (List_Variable == null)
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var Chat = ctx.T_Chats.Where(u => u.Department == Body.Message && u.Location_ID == Location!.ID).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        if (Chat_Variable == null)
                         {
                             ctx.T_Variables.Add(new T_Variables
                             {
                                 Chat_ID = Body.Chat,
                                 Name = "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT",
                                 User_ID = Body.UserId,
-                                Value = List_Chat!.ID.ToString()
+                                Value = Chat!.ID.ToString()
                             });
                         }
                         else
                         {
-                            List_Variable.Value = List_Chat!.ID.ToString();
+                            Chat_Variable.Value = Chat!.ID.ToString();
                         }
                         ctx.SaveChanges();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        if (List_Variable2 == null)
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        if (Flow_Variable == null)
                         {
-                            List_Variable2 = new T_Variables
+                            Flow_Variable = new T_Variables
                             {
                                 Chat_ID = Body.Chat,
                                 Name = "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS",
                                 User_ID = Body.UserId,
                                 Value = "0"
                             };
-                            ctx.T_Variables.Add(List_Variable2);
+                            ctx.T_Variables.Add(Flow_Variable);
                         }
                         else
                         {
-                            List_Variable2.Value = "0";
+                            Flow_Variable.Value = "0";
                         }
                         ctx.SaveChanges();
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
 
-                        var Option_1 = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
+                        var Response_Text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                         var Question = "Seleccionar una opcion...";
 
-                        var List_Flows = ctx.T_Flows.Where(u => u.Chat_ID == List_Chat!.ID && u.Parent == Flow_ID).OrderBy(u => u.Name).ToList();
+                        var List_Flows = ctx.T_Flows.Where(u => u.Chat_ID == Chat!.ID && u.Parent == Flow_ID).OrderBy(u => u.Name).ToList();
                         foreach (var item in List_Flows)
                         {
                             List_Options.Add(new QuestionElement.SelectOptions
@@ -115,7 +115,7 @@ namespace Chat_Bot.Controllers
                         };
                         List_Response.Add(new ResponseElement
                         {
-                            Text = Option_1
+                            Text = Response_Text
                         });
                         Response.Status = 2;
                         Response.Response = List_Response;
@@ -124,15 +124,15 @@ namespace Chat_Bot.Controllers
                     else if (Body.Status == 2)
                     {
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Chat_ID = Convert.ToInt32(List_Variable!.Value);
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Chat_ID = Convert.ToInt32(Chat_Variable!.Value);
                         var Chat = ctx.T_Chats.Where(u => u.ID == Chat_ID).FirstOrDefault();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
                         var Flow = ctx.T_Flows.Where(u => u.Name == Body.Message && u.Chat_ID == Chat!.ID && u.Parent == Flow_ID).FirstOrDefault();
-                        List_Variable2.Value = Flow!.ID.ToString();
+                        Flow_Variable.Value = Flow!.ID.ToString();
                         ctx.SaveChanges();
 
                         if (Flow!.Category == 1)
@@ -154,7 +154,7 @@ namespace Chat_Bot.Controllers
                         }
                         else
                         {
-                            var Option_1 = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
+                            var Response_Text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                             var Question = "Seleccionar una opcion...";
 
                             var List_Flows = ctx.T_Flows.Where(u => u.Chat_ID == Chat!.ID && u.Parent == Flow!.ID).OrderBy(u => u.Name).ToList();
@@ -176,7 +176,7 @@ namespace Chat_Bot.Controllers
                             };
                             List_Response.Add(new ResponseElement
                             {
-                                Text = Option_1
+                                Text = Response_Text
                             });
                             Response.Status = 2;
                             Response.Response = List_Response;
@@ -189,13 +189,13 @@ namespace Chat_Bot.Controllers
                     {
                         var Data = Body.Message.Split("\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
 
-                        var Chat_ID = Convert.ToInt32(List_Variable!.Value);
+                        var Chat_ID = Convert.ToInt32(Chat_Variable!.Value);
                         var Chat = ctx.T_Chats.Where(u => u.ID == Chat_ID).FirstOrDefault();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
 
                         var Actual_flow = ctx.T_Flows.Where(u => u.Chat_ID == Chat!.ID && u.ID == Flow_ID).FirstOrDefault();
 
@@ -220,47 +220,45 @@ namespace Chat_Bot.Controllers
                             }
                         }
                         List<string> Users_No_Access = new List<string>();
-                        var Text_x = "";
+                        var Text_Users = "";
                         //add users
                         foreach (var item in List_Child_Flows)
                         {
                             var Item_ID = (int)item!.Value;
-                            foreach (var item2 in Data)
+                            foreach (var Username in Data)
                             {
-                                var Username = item2;
-                                var List_Variable3 = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
-                                if (List_Variable3 == null)
+                                var User = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
+                                if (User == null)
                                 {
                                     Users_No_Access.Add(Username);
                                 }
                                 else
                                 {
-                                    var List_Variable4 = ctx.T_Flow_Access.Where(u => u.User_ID == List_Variable3.ID && u.Flow_ID == Item_ID).FirstOrDefault();
-                                    if (List_Variable4 == null)
+                                    var Flow_Access = ctx.T_Flow_Access.Where(u => u.User_ID == User.ID && u.Flow_ID == Item_ID).FirstOrDefault();
+                                    if (Flow_Access == null)
                                     {
                                         ctx.T_Flow_Access.Add(new T_Flow_Access
                                         {
                                             Flow_ID = Item_ID,
-                                            User_ID = List_Variable3.ID
+                                            User_ID = User.ID
                                         });
                                     }
                                 }
                             }
                         }
 
-                        foreach (var item2 in Data)
+                        foreach (var Username in Data)
                         {
-                            var Username = item2;
-                            var List_Variable3 = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
-                            if (List_Variable3 != null)
+                            var User = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
+                            if (User != null)
                             {
-                                var List_Variable4 = ctx.T_Chats_Access.Where(u => u.User_ID == List_Variable3.ID && u.Chat_ID == Chat!.ID).FirstOrDefault();
-                                if (List_Variable4 == null)
+                                var Chat_Access = ctx.T_Chats_Access.Where(u => u.User_ID == User.ID && u.Chat_ID == Chat!.ID).FirstOrDefault();
+                                if (Chat_Access == null)
                                 {
                                     ctx.T_Chats_Access.Add(new T_Chats_Access
                                     {
                                         Chat_ID = Chat!.ID,
-                                        User_ID = List_Variable3.ID
+                                        User_ID = User.ID
                                     });
                                 }
                             }
@@ -270,7 +268,7 @@ namespace Chat_Bot.Controllers
                         Users_No_Access = Users_No_Access.Distinct().ToList();
                         foreach (var item in Users_No_Access)
                         {
-                            Text_x += item + "<br>";
+                            Text_Users += item + "<br>";
                         }
 
                         if (Users_No_Access.Count > 0)
@@ -279,7 +277,7 @@ namespace Chat_Bot.Controllers
                             {
                                 Text = "Accesos generados correctamente, sin embargo algunos usuarios no fue posible," +
                         "es necesario que los siguientes usuarios ingresen primero a la plataforma por primera vez antes de generar su acceso" +
-                        "<br>" + Text_x + "<br><br>" +
+                        "<br>" + Text_Users + "<br><br>" +
                         "le gustaria generar accesos a otro modulo?"
                             });
                         }
@@ -317,12 +315,12 @@ namespace Chat_Bot.Controllers
                     {
                         if (Body.Message == "Si")
                         {
-                            var Option_1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                            var Response_Text = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
                             var Question = "Seleccionar una opcion...";
 
                             var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                            var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                            var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == List_Location!.ID).OrderBy(u => u.Department).ToList();
+                            var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                            var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == Location!.ID).OrderBy(u => u.Department).ToList();
                             foreach (var item in List_Chats)
                             {
                                 List_Options.Add(new QuestionElement.SelectOptions
@@ -342,7 +340,7 @@ namespace Chat_Bot.Controllers
                             };
                             List_Response.Add(new ResponseElement
                             {
-                                Text = Option_1
+                                Text = Response_Text
                             });
                             Response.Response = List_Response;
                             Response.Status = 1;
@@ -418,12 +416,12 @@ namespace Chat_Bot.Controllers
                 {
                     if (Body.Status == 0)
                     {
-                        var Option_1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                        var Response_Text = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
                         var Question = "Seleccionar una opcion...";
 
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == List_Location!.ID).OrderBy(u => u.Department).ToList();
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == Location!.ID).OrderBy(u => u.Department).ToList();
                         foreach (var item in List_Chats)
                         {
                             List_Options.Add(new QuestionElement.SelectOptions
@@ -443,7 +441,7 @@ namespace Chat_Bot.Controllers
                         };
                         List_Response.Add(new ResponseElement
                         {
-                            Text = Option_1
+                            Text = Response_Text
                         });
                         Response.Response = List_Response;
                         Response.Status = 1;
@@ -452,47 +450,47 @@ namespace Chat_Bot.Controllers
                     else if (Body.Status == 1)
                     {
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Chat = ctx.T_Chats.Where(u => u.Department == Body.Message && u.Location_ID == List_Location!.ID).FirstOrDefault();
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        if (List_Variable == null)
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var Chat = ctx.T_Chats.Where(u => u.Department == Body.Message && u.Location_ID == Location!.ID).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        if (Chat_Variable == null)
                         {
-                            List_Variable = new T_Variables
+                            Chat_Variable = new T_Variables
                             {
                                 Chat_ID = Body.Chat,
                                 Name = "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT",
                                 User_ID = Body.UserId,
-                                Value = List_Chat!.ID.ToString()
+                                Value = Chat!.ID.ToString()
                             };
-                            ctx.T_Variables.Add(List_Variable);
+                            ctx.T_Variables.Add(Chat_Variable);
                         }
                         else
                         {
-                            List_Variable.Value = List_Chat!.ID.ToString();
+                            Chat_Variable.Value = Chat!.ID.ToString();
                         }
                         ctx.SaveChanges();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        if (List_Variable2 == null)
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        if (Flow_Variable == null)
                         {
-                            List_Variable2 = new T_Variables
+                            Flow_Variable = new T_Variables
                             {
                                 Chat_ID = Body.Chat,
                                 Name = "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS",
                                 User_ID = Body.UserId,
                                 Value = "0"
                             };
-                            ctx.T_Variables.Add(List_Variable2);
+                            ctx.T_Variables.Add(Flow_Variable);
                         }
                         else
                         {
-                            List_Variable2.Value = "0";
+                            Flow_Variable.Value = "0";
                         }
                         ctx.SaveChanges();
-                        var Chat_ID = Convert.ToInt32(List_Variable!.Value);
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Chat_ID = Convert.ToInt32(Chat_Variable!.Value);
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
 
-                        var Option_1 = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
+                        var Response_Text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                         var Question = "Seleccionar una opcion...";
 
                         var List_Flows = ctx.T_Flows.Where(u => u.Chat_ID == Chat_ID && u.Parent == Flow_ID).OrderBy(u => u.Name).ToList();
@@ -514,7 +512,7 @@ namespace Chat_Bot.Controllers
                         };
                         List_Response.Add(new ResponseElement
                         {
-                            Text = Option_1
+                            Text = Response_Text
                         });
                         Response.Status = 2;
                         Response.Response = List_Response;
@@ -523,15 +521,15 @@ namespace Chat_Bot.Controllers
                     else if (Body.Status == 2)
                     {
                         var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                        var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Chat_ID = Convert.ToInt32(List_Variable!.Value);
+                        var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Chat_ID = Convert.ToInt32(Chat_Variable!.Value);
                         var Chat = ctx.T_Chats.Where(u => u.ID == Chat_ID).FirstOrDefault();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
                         var Flow = ctx.T_Flows.Where(u => u.Name == Body.Message && u.Chat_ID == Chat!.ID && u.Parent == Flow_ID).FirstOrDefault();
-                        List_Variable2.Value = Flow!.ID.ToString();
+                        Flow_Variable.Value = Flow!.ID.ToString();
                         ctx.SaveChanges();
 
                         if (Flow!.Category == 1)
@@ -553,7 +551,7 @@ namespace Chat_Bot.Controllers
                         }
                         else
                         {
-                            var Option_1 = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
+                            var Response_Text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                             var Question = "Seleccionar una opcion...";
 
                             var List_Flows = ctx.T_Flows.Where(u => u.Chat_ID == Chat!.ID && u.Parent == Flow!.ID).OrderBy(u => u.Name).ToList();
@@ -575,7 +573,7 @@ namespace Chat_Bot.Controllers
                             };
                             List_Response.Add(new ResponseElement
                             {
-                                Text = Option_1
+                                Text = Response_Text
                             });
                             Response.Status = 2;
                             Response.Response = List_Response;
@@ -588,13 +586,13 @@ namespace Chat_Bot.Controllers
                     {
                         var Data = Body.Message.Split("\n", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-                        var List_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Chat_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_CHAT" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
 
-                        var Chat_ID = Convert.ToInt32(List_Variable!.Value);
+                        var Chat_ID = Convert.ToInt32(Chat_Variable!.Value);
                         var Chat = ctx.T_Chats.Where(u => u.ID == Chat_ID).FirstOrDefault();
 
-                        var List_Variable2 = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
-                        var Flow_ID = Convert.ToInt32(List_Variable2!.Value);
+                        var Flow_Variable = ctx.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS" && u.User_ID == Body.UserId && u.Chat_ID == Body.Chat).FirstOrDefault();
+                        var Flow_ID = Convert.ToInt32(Flow_Variable!.Value);
 
                         var Actual_flow = ctx.T_Flows.Where(u => u.Chat_ID == Chat!.ID && u.ID == Flow_ID).FirstOrDefault();
 
@@ -621,17 +619,16 @@ namespace Chat_Bot.Controllers
                         
                         foreach (var item in List_Child_Flows)
                         {
-                            foreach (var item2 in Data)
+                            foreach (var Username in Data)
                             {
-                                var Username = item2;
-                                var List_Variable3 = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
-                                if (List_Variable3 != null)
+                                var User = ctx.T_Users.Where(u => u.Username == Username).FirstOrDefault();
+                                if (User != null)
                                 {
-                                    var List_Variable4 = ctx.T_Flow_Access.Where(u => u.User_ID == List_Variable3.ID && u.Flow_ID == item).FirstOrDefault();
+                                    var Flow_Access = ctx.T_Flow_Access.Where(u => u.User_ID == User.ID && u.Flow_ID == item).FirstOrDefault();
                                     // A parent flow keeps its access while the user still has access to another flow under it.
-                                    if (List_Variable4 != null && (item == List_Child_Flows[0] || !ctx.T_Flow_Access.Any(a => a.User_ID == List_Variable3.ID && ctx.T_Flows.Any(f => f.ID == a.Flow_ID && f.Parent == item))))
+                                    if (Flow_Access != null && (item == List_Child_Flows[0] || !ctx.T_Flow_Access.Any(a => a.User_ID == User.ID && ctx.T_Flows.Any(f => f.ID == a.Flow_ID && f.Parent == item))))
                                     {
-                                        ctx.T_Flow_Access.Remove(List_Variable4);
+                                        ctx.T_Flow_Access.Remove(Flow_Access);
                                         ctx.SaveChanges();
                                     }
                                 }
@@ -673,12 +670,12 @@ namespace Chat_Bot.Controllers
                     {
                         if (Body.Message == "Si")
                         {
-                            var Option_1 = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
+                            var Response_Text = "A continuacion puedes ver los chats disponibles, utiliza el selector de abajo para elegir";
                             var Question = "Seleccionar una opcion...";
 
                             var User = ctx.T_Users.Where(u => u.ID == Body.UserId).FirstOrDefault();
-                            var List_Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
-                            var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == List_Location!.ID).OrderBy(u => u.Department).ToList();
+                            var Location = ctx.T_Locations.Where(u => u.ID == User!.Location_ID).FirstOrDefault();
+                            var List_Chats = ctx.T_Chats.Where(u => u.Location_ID == Location!.ID).OrderBy(u => u.Department).ToList();
                             foreach (var item in List_Chats)
                             {
                                 List_Options.Add(new QuestionElement.SelectOptions
@@ -698,7 +695,7 @@ namespace Chat_Bot.Controllers
                             };
                             List_Response.Add(new ResponseElement
                             {
-                                Text = Option_1
+                                Text = Response_Text
                             });
                             Response.Response = List_Response;
                             Response.Status = 1;
