@@ -78,11 +78,11 @@ namespace Chat_Bot.Controllers
 
                     db.SaveChanges();
 
-                    T_Variables CMDB_Variable_Flow = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
+                    T_Variables Flow_Variable = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
                     && u.User_ID == Body.UserId
                     && u.Chat_ID == Body.Chat).FirstOrDefault();
 
-                    if (CMDB_Variable_Flow == null)
+                    if (Flow_Variable == null)
                     {
                         db.T_Variables.Add(new T_Variables()
                         {
@@ -94,7 +94,7 @@ namespace Chat_Bot.Controllers
                     }
                     else
                     {
-                        CMDB_Variable_Flow.Value = "0";
+                        Flow_Variable.Value = "0";
                     }
 
                     db.SaveChanges();
@@ -570,11 +570,11 @@ namespace Chat_Bot.Controllers
 
                     db.SaveChanges();
 
-                    T_Variables CMDB_Variable_Flow = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
+                    T_Variables Flow_Variable = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
                     && u.User_ID == Body.UserId
                     && u.Chat_ID == Body.Chat).FirstOrDefault();
 
-                    if (CMDB_Variable_Flow == null)
+                    if (Flow_Variable == null)
                     {
                         db.T_Variables.Add(new T_Variables()
                         {
@@ -586,12 +586,12 @@ namespace Chat_Bot.Controllers
                     }
                     else
                     {
-                        CMDB_Variable_Flow.Value = "0";
+                        Flow_Variable.Value = "0";
                     }
 
                     db.SaveChanges();
 
-                    int Flow_ID = CMDB_Variable_Flow != null ? Convert.ToInt32(CMDB_Variable_Flow.Value) : 0;
+                    int Flow_ID = Flow_Variable != null ? Convert.ToInt32(Flow_Variable.Value) : 0;
                     List<T_Flows> T_Flows = db.T_Flows.Where(u => u.Chat_ID == Chat.ID && u.Parent == Flow_ID).OrderBy(u => u.Name).ToList();
                     response_text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                     text = "Seleccionar una opcion...";
@@ -1093,11 +1093,11 @@ namespace Chat_Bot.Controllers
 
                     db.SaveChanges();
 
-                    T_Variables CMDB_Variable_Flow = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
+                    T_Variables Flow_Variable = db.T_Variables.Where(u => u.Name == "PRINOFEN_FLOWS_SETTINGS_FLOWS_SELECTED_FLOWS"
                     && u.User_ID == Body.UserId
                     && u.Chat_ID == Body.Chat).FirstOrDefault();
 
-                    if (CMDB_Variable_Flow == null)
+                    if (Flow_Variable == null)
                     {
                         db.T_Variables.Add(new T_Variables()
                         {
@@ -1109,12 +1109,12 @@ namespace Chat_Bot.Controllers
                     }
                     else
                     {
-                        CMDB_Variable_Flow.Value = "0";
+                        Flow_Variable.Value = "0";
                     }
 
                     db.SaveChanges();
 
-                    int Flow_ID = CMDB_Variable_Flow != null ? Convert.ToInt32(CMDB_Variable_Flow.Value) : 0;
+                    int Flow_ID = Flow_Variable != null ? Convert.ToInt32(Flow_Variable.Value) : 0;
                     List<T_Flows> T_Flows = db.T_Flows.Where(u => u.Chat_ID == Chat.ID && u.Parent == Flow_ID).OrderBy(u => u.Name).ToList();
                     response_text = "A continuacion puedes ver los flujos disponibles, utiliza el selector de abajo para elegir";
                     text = "Seleccionar una opcion...";
